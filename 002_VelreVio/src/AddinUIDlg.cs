@@ -1238,7 +1238,7 @@ namespace VelreVio
                     ref _labelTemplates,
                     ref _addinPrinter,
                     ref _addinLabel,
-                    new DYMO.DLS.SDK.ShowConfigDialogDelegate(OnNotAbleToAccessDLSObjects)
+                    new ShowConfigDialogDelegate(OnNotAbleToAccessDLSObjects)
                     ))
                 {
                     // Edits are committed only after the check passes, so the record shown in the
@@ -1356,7 +1356,7 @@ namespace VelreVio
                     ref _labelTemplates,
                     ref _addinPrinter,
                     ref _addinLabel,
-                    new DYMO.DLS.SDK.ShowConfigDialogDelegate(OnNotAbleToAccessDLSObjectsCfg)
+                    new ShowConfigDialogDelegate(OnNotAbleToAccessDLSObjectsCfg)
                     ))
                 {
                     SaveEditChanges();

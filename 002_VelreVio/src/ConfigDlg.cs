@@ -13,7 +13,6 @@ using System.Windows.Interop;
 using DYMO.DLS.Runtime;
 using DYMO.DLS.SDK;
 using DymoWinFormsCtrls;
-using DataFormatEdit;
 using DYMO.AddressFixer;
 using DYMO.DLS;
 using Label = DYMO.DLS.Runtime.Label;
@@ -486,7 +485,7 @@ namespace VelreVio
 				config.ObjectNameList.Clear();
 				if (_labelPreview != null)
 				{
-					string[] objNames = _labelPreview.GetSelectedObjectNames();
+					IEnumerable<string> objNames = _labelPreview.GetSelectedObjectNames();
 					foreach(string objName in objNames)
 					{
 						config.ObjectNameList.AddObjectName(objName);

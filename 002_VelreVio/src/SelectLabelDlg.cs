@@ -1,4 +1,3 @@
-using DymoSDKHelpers;
 using DymoWinFormsCtrls;
 using System;
 using System.Collections.Generic;

@@ -3,10 +3,9 @@ namespace AddressFixerLib {
     
     
     /// <summary>
-    /// Values must match the COM type library this embedded type mirrors. They are not contiguous
+    /// Values must match the COM type library this type mirrors. They are not contiguous
     /// (InvalidZip 11, InvalidState 12), so never renumber them.
     /// </summary>
-    [TypeIdentifierAttribute("8fa23395-63dd-42a7-a821-0413f9a9dab4", "AddressFixerLib.FixResultEnum")]
     public enum FixResultEnum {
         
         FixResult_ConnectionError = 1,
@@ -35,11 +34,10 @@ namespace AddressFixerLib {
     }
     
     /// <summary>
-    /// This is an embedded COM interface. The GUID, member order and DispIds must match the type
-    /// library exactly.
+    /// This is a COM interface, built in its own assembly so that the fixer and the library share
+    /// it. The GUID, member order and DispIds must match the type library exactly.
     /// </summary>
     [ComImport()]
-    [TypeIdentifierAttribute()]
     [GuidAttribute("9FCA22BE-6655-477C-8EC1-8DC472C38C96")]
     public interface IFixedAddress {
         FixResultEnum Result {
