@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
 
 using DYMO.Common;
 using DYMO.AddressFixer;
@@ -1075,7 +1076,7 @@ namespace VelreVio
                     // make sure we have fields
                     if (objectNameList.Count == 0)
                     {
-                        ConfigDlg.PickDefaultLabelObjects(addinLabel, objectNameList);
+                        PickDefaultLabelObjects(addinLabel, objectNameList);
                     }
 
                     // refresh objectNameList
@@ -1101,6 +1102,16 @@ namespace VelreVio
 
             Trace.TraceInformation("Exit CheckAddinConfiguration - return true");
             return true;
+        }
+
+        /// <summary>
+        /// Kept apart from CheckAddinConfiguration so that compiling it does not load ConfigDlg,
+        /// whose WPF fields cannot be loaded where there is no WPF (Mono).
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void PickDefaultLabelObjects(IDLSLabel label, List<string> objectNames)
+        {
+            ConfigDlg.PickDefaultLabelObjects(label, objectNames);
         }
 
         /// <summary>

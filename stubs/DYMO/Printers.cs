@@ -114,7 +114,8 @@ namespace DYMO.DLS.Runtime
                 string fileName = Environment.GetEnvironmentVariable("DYMO_PRINTERS_FILE");
                 if (string.IsNullOrEmpty(fileName))
                 {
-                    fileName = Path.Combine(Path.GetDirectoryName(typeof(PrinterFile).Assembly.Location), "printers.xml");
+                    // CodeBase rather than Location: a host that shadow-copies assemblies leaves the file behind.
+                    fileName = Path.Combine(Path.GetDirectoryName(new Uri(typeof(PrinterFile).Assembly.CodeBase).LocalPath), "printers.xml");
                 }
                 return fileName;
             }

@@ -1,6 +1,6 @@
 // Stand-in for the DYMO label SDK (DYMO.DLS.SDK) over the label engine and printer stand-ins.
-// Printing binds each data source to its object: label i takes item i of every source, copies
-// repeat each label, and the job is written as a text file into the folder that the environment
+// Printing binds each data source to its object: label i takes item i of every source, the whole
+// run repeats for each copy, and the job is written as a text file into the folder that the environment
 // variable DYMO_PRINT_FOLDER names (default: DYMO/PrintJobs under the local application data).
 // An offline printer, or one that does not take the label's paper, fails the job.
 using System;
@@ -229,11 +229,11 @@ namespace DYMO.DLS.SDK
             job.AppendLine("Tray: " + (tray == DLSPrinterTray.LeftTray ? "Left" : tray == DLSPrinterTray.RightTray ? "Right" : "Auto"));
             job.AppendLine("Copies: " + copies);
             job.AppendLine("Paper: " + _label.Info.PaperName);
-            for (int i = 0; i < labelCount; i++)
+            for (int copy = 1; copy <= copies; copy++)
             {
-                for (int copy = 1; copy <= copies; copy++)
+                for (int i = 0; i < labelCount; i++)
                 {
-                    job.AppendLine(string.Format("Label {0}, copy {1}", i + 1, copy));
+                    job.AppendLine(string.Format("Copy {0}, label {1}", copy, i + 1));
                     foreach (DLSLabelObject obj in _objects)
                     {
                         string text = obj.TextData ?? string.Empty;
