@@ -54,6 +54,7 @@ static class Host
         Environment.SetEnvironmentVariable("DYMO_PRINT_FOLDER", folder);
         Environment.SetEnvironmentVariable("DYMO_PRINTERS_FILE", null);
         Environment.SetEnvironmentVariable("DYMO_MARKET_REGION", null);
+        Environment.SetEnvironmentVariable("DYMO_UI_LANGUAGE", null);
         return folder;
     }
 
@@ -88,6 +89,7 @@ sealed class User : IDisposable
     private readonly Queue<Action<Form>> _steps = new Queue<Action<Form>>();
     private Exception _failure;
     private Form _shown;
+    private bool _busy;
 
     public readonly List<string> Messages = new List<string>();
     public DialogResult Answer = DialogResult.OK;
@@ -119,22 +121,25 @@ sealed class User : IDisposable
                 Messages.Add((string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form));
                 form.DialogResult = Answer;
             }
-            else if ((_shown == null ? form.Name == "AddinUIDlg" : form == _shown) && form.Visible && (_steps.Count > 0 || DateTime.Now > _deadline))
+            else if ((_shown == null ? form.Name == "AddinUIDlg" : form == _shown) && form.Visible && !_busy && (_steps.Count > 0 || DateTime.Now > _deadline))
             {
-                try
+                // The step runs after this tick returns, so message boxes it opens are still answered.
+                Action<Form> step = _steps.Count > 0 && DateTime.Now <= _deadline ? _steps.Dequeue() : f => { throw new TimeoutException("The print dialog stayed open"); };
+                _busy = true;
+                form.BeginInvoke((Action)(() =>
                 {
-                    if (DateTime.Now > _deadline)
+                    try
                     {
-                        throw new TimeoutException("The print dialog stayed open");
+                        step(form);
                     }
-                    _steps.Dequeue()(form);
-                }
-                catch (Exception ex)
-                {
-                    _failure = _failure ?? ex;
-                    _steps.Clear();
-                    form.Close();
-                }
+                    catch (Exception ex)
+                    {
+                        _failure = _failure ?? ex;
+                        _steps.Clear();
+                        form.Close();
+                    }
+                    _busy = false;
+                }));
             }
         }
     }
