@@ -13,6 +13,8 @@ public class PrintingTests
         string addinName = Host.NewAddinName();
         Host.Configure(addinName, "Twin Label Printer", LabelWriterTwinTurboTray.TwinTurboRightTray, "TwoAddresses", "Two Addresses", "Address1", "Address2");
         VelreVio.VelreVio addin = Host.Start(addinName, "A1\r\nStreet 1", "A2", "A3", "A4", "A5");
+        Assert.Equal(3, addin.DymoPrinterCount);
+        Assert.True(addin.IsConfigured);
 
         using (User user = new User())
         {
@@ -66,6 +68,8 @@ public class PrintingTests
         using (User user = new User())
         {
             Assert.False(addin.Initialize(Host.NewAddinName(), "No Printer", initParams));
+            Assert.Equal(0, addin.DymoPrinterCount);
+            Assert.False(addin.IsConfigured);
             Assert.False(addin.ShowModal(false, 0, 0, 0, 0));
             Assert.Equal(new[] { Host.Resource("PrinterRequired"), Host.Resource("PrinterRequired") }, user.Messages);
         }

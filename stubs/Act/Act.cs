@@ -113,6 +113,11 @@ namespace Act.UI
             _commands.Remove(urn);
         }
 
+        public bool IsCommandRegistered(string urn)
+        {
+            return _commands.ContainsKey(urn);
+        }
+
         /// <summary>The host's side: runs the command of a URN as a click on its menu item.</summary>
         public bool RunCommand(string urn)
         {
