@@ -30,12 +30,17 @@ public class DialogTests
                 Assert.True(User.Find<Button>(form, "PrevRecBtn").Enabled);
                 textBox.Text = "A2 edited";
                 textBox.Modified = true;
-                User.Click(form, "PrintAndCloseBtn");
-            }).Watch(addin))
+                User.Click(form, "TestPrintBtn");
+            },
+            form => User.Click(form, "PrintAndCloseBtn")).Watch(addin))
         {
             Assert.True(addin.ShowModal(false, 0, 0, 0, 0));
         }
-        string job = Host.Jobs(jobs).Single();
+        string[] printed = Host.Jobs(jobs);
+        Assert.Equal(2, printed.Length);
+        Assert.Contains("label 1\r\n  Address:\r\n    A2 edited\r\n", printed[0].Replace(Environment.NewLine, "\r\n"));
+        Assert.DoesNotContain("label 2", printed[0]);
+        string job = printed[1];
         Assert.Contains("label 2\r\n  Address:\r\n    A2 edited\r\n", job.Replace(Environment.NewLine, "\r\n"));
         Assert.Contains("label 3\r\n  Address:\r\n    A3\r\n", job.Replace(Environment.NewLine, "\r\n"));
     }
@@ -58,6 +63,9 @@ public class DialogTests
         {
             Assert.False(addin.ShowModal(false, 0, 0, 0, 0));
         }
+        string width;
+        VelreVioConfiguration saved = new VelreVioConfiguration(addinName);
+        Assert.True(saved.Load() && saved.GetUserDefinedData("dialog_width", out width));
     }
 
     [Fact]

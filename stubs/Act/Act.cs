@@ -17,7 +17,6 @@ namespace Act.UI
     public enum RegisterType
     {
         OnMenu,
-        OnToolbar,
     }
 
     public interface IPlugin
@@ -149,8 +148,6 @@ namespace Act.UI.Core
     {
         public enum ItemDisplayStyle
         {
-            Text,
-            Image,
             TextAndImage,
         }
 
@@ -286,8 +283,6 @@ namespace Act.Framework.Contacts
     {
         private readonly List<ContactFieldDescriptor> _fields = new List<ContactFieldDescriptor>();
 
-        public List<Contact> Items { get; } = new List<Contact>();
-
         public void AddField(ContactFieldDescriptor field) { _fields.Add(field); }
         public ContactFieldDescriptor[] GetContactFieldDescriptors() { return _fields.ToArray(); }
     }
@@ -298,14 +293,11 @@ namespace Act.Framework.Histories
     public enum HistoryClearType
     {
         SetResults,
-        ClearResults,
     }
 
     public enum SystemHistoryType
     {
         PlugIn,
-        Call,
-        Meeting,
     }
 
     public class HistoryType

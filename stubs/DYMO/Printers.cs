@@ -77,11 +77,6 @@ namespace DYMO.DLS.Runtime
         {
             return labelInfo != null && Definition.Papers.Any(p => p.Name == labelInfo.PaperName);
         }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 
     public class LabelWriterPrinter : Printer

@@ -69,10 +69,10 @@ namespace DYMO.DLS
         public static AddressFixerSettings Default { get { return _default; } }
 
         /// <summary>Upper-case the address, as the postal standard asks.</summary>
-        public bool Standardization { get; set; } = true;
-        public bool LeaveOutPunctuation { get; set; } = true;
+        public bool Standardization { get; } = true;
+        public bool LeaveOutPunctuation { get; } = true;
         /// <summary>Words, separated by ';', that keep the case written here.</summary>
-        public string MixCaseDict { get; set; } = string.Empty;
+        public string MixCaseDict { get; } = string.Empty;
     }
 }
 

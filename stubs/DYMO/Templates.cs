@@ -215,8 +215,6 @@ namespace DYMO.DLS
     {
         public string CategoryId { get; internal set; }
         public string Name { get; internal set; }
-
-        public override string ToString() { return Name; }
     }
 
     public class LabelType
