@@ -15,7 +15,7 @@ namespace DYMO.DLS.Runtime
 {
     public class LabelInfo
     {
-        public LabelInfo(string paperName, IEnumerable<string> categories)
+        internal LabelInfo(string paperName, IEnumerable<string> categories)
         {
             PaperName = paperName;
             Categories = new List<string>(categories);
@@ -29,10 +29,10 @@ namespace DYMO.DLS.Runtime
 
     public abstract class LabelObject
     {
-        public string Name { get; set; }
-        public string Text { get; set; }
-        public bool IsVariable { get; set; }
-        public Rect Bounds { get; set; }
+        public string Name { get; internal set; }
+        public string Text { get; internal set; }
+        public bool IsVariable { get; internal set; }
+        public Rect Bounds { get; internal set; }
 
         internal abstract string Kind { get; }
 
@@ -75,7 +75,7 @@ namespace DYMO.DLS.Runtime
 
         public LabelInfo Info { get; private set; }
         public LabelInfo LabelInfo { get { return Info; } }
-        public PaperOrientation PaperOrientation { get; set; }
+        public PaperOrientation PaperOrientation { get; private set; }
         public IList<LabelObject> LabelObjects { get { return _objects; } }
 
         internal abstract string Kind { get; }

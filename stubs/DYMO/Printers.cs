@@ -241,7 +241,7 @@ namespace DYMO.DLS
     /// <summary>The printer a preview draws for, with the papers it takes.</summary>
     public class DlsPrinter
     {
-        public DlsPrinter(Printer printer)
+        internal DlsPrinter(Printer printer)
         {
             Printer = printer;
         }

@@ -55,7 +55,7 @@ namespace DYMO.DLS
         public string FileName { get; internal set; }
         public string TemplateName { get; internal set; }
         public MarketRegion MarketRegion { get; internal set; }
-        public bool IsBuiltIn { get; internal set; }
+        internal bool IsBuiltIn { get; set; }
 
         /// <summary>The template's label, read from its file, or from the resources when built in.</summary>
         public Label LabelTemplate
