@@ -173,12 +173,10 @@ namespace Act.UI.Core
         public CommandBarButton(string text, string toolTip, string shortcut, string urn, Image menuImage, Image toolbarImage)
             : base(text, urn)
         {
-            ToolTip = toolTip;
             MenuImage = menuImage;
             ToolbarImage = toolbarImage;
         }
 
-        public string ToolTip { get; private set; }
         public Image MenuImage { get; private set; }
         public Image ToolbarImage { get; private set; }
     }
@@ -309,9 +307,7 @@ namespace Act.Framework.Histories
     public class History
     {
         public Contact Contact { get; internal set; }
-        public Guid ClearType { get; internal set; }
         public HistoryType Type { get; internal set; }
-        public bool IsPrivate { get; internal set; }
         public DateTime StartTime { get; internal set; }
         public DateTime EndTime { get; internal set; }
         public string Regarding { get; internal set; }
@@ -324,7 +320,7 @@ namespace Act.Framework.Histories
 
         public History CreateHistory(Contact contact, Guid clearType, HistoryType type, bool isPrivate, DateTime startTime, DateTime endTime, string regarding, string details)
         {
-            History history = new History { Contact = contact, ClearType = clearType, Type = type, IsPrivate = isPrivate, StartTime = startTime, EndTime = endTime, Regarding = regarding, Details = details };
+            History history = new History { Contact = contact, Type = type, StartTime = startTime, EndTime = endTime, Regarding = regarding, Details = details };
             Created.Add(history);
             return history;
         }

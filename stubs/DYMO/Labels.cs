@@ -127,7 +127,7 @@ namespace DYMO.DLS.Runtime
             }
         }
 
-        public void Save(Stream stream)
+        internal void Save(Stream stream)
         {
             XmlDocument doc = new XmlDocument();
             XmlElement root = doc.CreateElement("Label");
@@ -208,7 +208,7 @@ namespace DYMO.DLS.Runtime
                 TapeWidth = tapeWidth;
             }
 
-            public double TapeWidth { get; private set; }
+            internal double TapeWidth { get; private set; }
         }
 
         public Vector GetDrawObjectsOffset(RenderParams renderParams)

@@ -16,8 +16,8 @@ namespace DYMO.DLS.Runtime
 {
     public class PaperInfo
     {
-        public string Name { get; internal set; }
-        public List<string> Categories { get; internal set; }
+        internal string Name { get; set; }
+        internal List<string> Categories { get; set; }
     }
 
     public class DieCutPaperInfo : PaperInfo
@@ -251,9 +251,9 @@ namespace DYMO.DLS
 
     public class PrinterSettingInfo
     {
-        public string PrinterName { get; set; }
-        public RollSelection Roll { get; set; }
-        public string InsertedLabelInfoId { get; set; }
+        public string PrinterName { get; internal set; }
+        public RollSelection Roll { get; internal set; }
+        public string InsertedLabelInfoId { get; internal set; }
     }
 
     /// <summary>Per printer and roll, the id of the label last inserted, kept in an XML file.</summary>
