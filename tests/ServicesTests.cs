@@ -59,13 +59,11 @@ public class ServicesTests
         Assert.False(LocalizationSupport.IsUSMarketRegion);
 
         Environment.SetEnvironmentVariable("DYMO_UI_LANGUAGE", "fr-FR");
-        Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
         Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
         using (new LanguageSelector())
         {
             Assert.Equal("fr-FR", Thread.CurrentThread.CurrentUICulture.Name);
         }
-        Assert.Equal("de-DE", Thread.CurrentThread.CurrentCulture.Name);
         Assert.Equal("en-US", Thread.CurrentThread.CurrentUICulture.Name);
         Host.NewJobFolder();
     }

@@ -30,9 +30,10 @@ namespace VelreVio
                 base.LabelTemplate = value;
                 if (_selectionAdorner != null)
                 {
-                    // Stored selections hold layout entries from the previous template, so they
-                    // are dropped when the template changes.
+                    // Stored selections and the current object hold layout entries from the
+                    // previous template, so they are dropped when the template changes.
                     _selectionAdorner.SelectedObjs.Clear();
+                    _selectionAdorner.CurrentObj = _currentLayout = null;
                 }
             }
         }
@@ -167,24 +168,71 @@ namespace VelreVio
             return GetAdjacentLayout(label, currentLayout, false);
         }
 
+        private void ToggleObjectSelection(string objName)
+        {
+            if (IsObjectSelected(objName))
+            {
+                DeselectObject(objName);
+            }
+            else
+            {
+                SelectObject(objName);
+            }
+        }
+
         protected override void OnGotKeyboardFocus(KeyboardFocusChangedEventArgs e)
         {
             base.OnGotKeyboardFocus(e);
+            if (_currentLayout == null)
+            {
+                _currentLayout = GetNextLayout(LabelTemplate, null);
+            }
+            _selectionAdorner.CurrentObj = _currentLayout;
         }
 
         protected override void OnLostKeyboardFocus(KeyboardFocusChangedEventArgs e)
         {
             base.OnLostKeyboardFocus(e);
+            _selectionAdorner.CurrentObj = null;
         }
 
         protected override void OnKeyDown(KeyEventArgs e)
         {
             base.OnKeyDown(e);
+            switch (e.Key)
+            {
+                case Key.Left:
+                case Key.Up:
+                    _currentLayout = GetPrevLayout(LabelTemplate, _currentLayout);
+                    break;
+                case Key.Right:
+                case Key.Down:
+                    _currentLayout = GetNextLayout(LabelTemplate, _currentLayout);
+                    break;
+                case Key.Space:
+                    if (_currentLayout != null)
+                    {
+                        ToggleObjectSelection(_currentLayout.LabelObject.Name);
+                    }
+                    break;
+                default:
+                    return;
+            }
+            _selectionAdorner.CurrentObj = _currentLayout;
+            e.Handled = true;
         }
 
         protected override void OnMouseDown(MouseButtonEventArgs e)
         {
             base.OnMouseDown(e);
+            LayoutInfo layoutInfo = GetLayoutInfoAt(e.GetPosition(this));
+            if (layoutInfo != null)
+            {
+                _currentLayout = layoutInfo;
+                ToggleObjectSelection(layoutInfo.LabelObject.Name);
+            }
+            Focus();
+            _selectionAdorner.CurrentObj = _currentLayout;
         }
 
         private LabelRenderParams GetLabelRenderParams(DlsPrinter printer, DYMO.DLS.Runtime.Label labelTemplate)

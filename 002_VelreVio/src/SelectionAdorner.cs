@@ -83,6 +83,14 @@ namespace VelreVio
         protected override void OnRender(DrawingContext drawingContext)
         {
             base.OnRender(drawingContext);
+            foreach (LayoutInfo li in _selectedObjs)
+            {
+                RenderSelectionFrame(drawingContext, li.ObjectBounds);
+            }
+            if (_currentObj != null)
+            {
+                RenderCurrentObjectFrame(drawingContext, _currentObj.ObjectBounds);
+            }
         }
         
         #endregion

@@ -1,7 +1,9 @@
 // Stand-in for the DYMO label printers (a device): the installed printers are read from an XML
 // printers file, printers.xml beside this assembly unless the environment variable
 // DYMO_PRINTERS_FILE names another. Each printer has a name, driver, kind (LabelWriter with one
-// roll, TwinLabelWriter with two, Tape), local and online flags and the papers it takes.
+// roll, TwinLabelWriter with two, Tape), local and online flags and the papers it takes. The file
+// also holds the printer settings (per printer and roll, the label last inserted, kept in
+// PrinterSettings.xml under <ApplicationData>/DYMO/DLS) and the printer selection for a label.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,6 +1,8 @@
 // Stand-in for the label software's application files (DYMO.DLS): the recent templates, saved
-// labels, template list and printer settings are small XML files under
-// <ApplicationData>/DYMO/DLS; the built-in templates and their list are resources of this assembly.
+// labels and template list are small XML files under <ApplicationData>/DYMO/DLS; the built-in
+// templates and their list are resources of this assembly. The file also holds the label types and
+// categories the printers take, a file watcher, the first run that creates the empty lists and
+// the upgrade of older settings (none here).
 using System;
 using System.Collections;
 using System.Collections.Generic;

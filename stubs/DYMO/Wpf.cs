@@ -1,12 +1,16 @@
 // Stand-ins for the WPF controls of the label software that the dialogs host: the label preview
-// list box, the data format editor and the label template element. They derive from WPF types and
-// keep the state their members are given; they are compiled here, not run (Mono has no WPF).
+// list box (the labels by name), the data format editor (a plain row of items with buttons to
+// compose it) and the label template element (the label's outline and its objects' named bounds).
+// They derive from WPF types and keep the state their members are given; they are compiled here,
+// not run (Mono has no WPF).
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
+using DYMO.Common;
 using DYMO.DLS.Runtime;
 
 namespace DYMO.DLS
@@ -66,6 +70,15 @@ namespace DYMO.DLS
             return null;
         }
 
+        /// <summary>Each entry shows the label's name.</summary>
+        protected override void PrepareContainerForItemOverride(DependencyObject element, object item)
+        {
+            base.PrepareContainerForItemOverride(element, item);
+            TemplateInfo template = item as TemplateInfo;
+            ((ListBoxItem)element).Content = template != null ? template.TemplateName
+                : System.IO.Path.GetFileNameWithoutExtension(((SavedLabelInfo)item).FileName);
+        }
+
         private void Fill()
         {
             Items.Clear();
@@ -86,7 +99,10 @@ namespace DYMO.DLS
         }
     }
 
-    /// <summary>Draws a label template for the best printer among Printers.</summary>
+    /// <summary>
+    /// Draws a label template for the best printer among Printers: the label white with an outline,
+    /// and each object's bounds with its name.
+    /// </summary>
     public class SimpleLabelTemplateElement : FrameworkElement
     {
         private Runtime.Label _labelTemplate;
@@ -101,7 +117,66 @@ namespace DYMO.DLS
 
         public virtual void UpdateTemlateVisual()
         {
+            InvalidateMeasure();
             InvalidateVisual();
+        }
+
+        protected override Size MeasureOverride(Size availableSize)
+        {
+            Size size = Layout(new List<LayoutInfo>());
+            return size.IsEmpty ? new Size() : size;
+        }
+
+        protected override void OnRender(DrawingContext drawingContext)
+        {
+            List<LayoutInfo> layout = new List<LayoutInfo>();
+            Size size = Layout(layout);
+            if (size.IsEmpty)
+            {
+                return;
+            }
+            Pen pen = new Pen(Brushes.Gray, 1);
+            drawingContext.DrawRectangle(Brushes.White, pen, new Rect(size));
+            foreach (LayoutInfo li in layout)
+            {
+                drawingContext.DrawRectangle(null, pen, li.ObjectBounds);
+                drawingContext.DrawText(new FormattedText(li.LabelObject.Name, System.Globalization.CultureInfo.CurrentUICulture, FlowDirection,
+                    new Typeface("Segoe UI"), 11, Brushes.Black, VisualTreeHelper.GetDpi(this).PixelsPerDip), li.ObjectBounds.TopLeft);
+            }
+        }
+
+        /// <summary>
+        /// Fills in the objects' bounds and returns the label's size for the preview printer, or an
+        /// empty size when there is no template or no printer takes its paper. A continuous label
+        /// runs as long as its objects, with the draw-objects offset at both ends.
+        /// </summary>
+        private Size Layout(List<LayoutInfo> layout)
+        {
+            DlsPrinter printer = GetBestPrinterForPreview();
+            if (_labelTemplate == null || printer == null)
+            {
+                return Size.Empty;
+            }
+            ContinuousLabel continuous = _labelTemplate as ContinuousLabel;
+            if (continuous != null)
+            {
+                ContinuousPaperInfo tape = printer.Printer.ContinuousPapers[continuous.Info.PaperName];
+                if (tape == null)
+                {
+                    return Size.Empty;
+                }
+                ContinuousLabel.RenderParams renderParams = new ContinuousLabel.RenderParams(tape.Width);
+                Vector offset = continuous.GetDrawObjectsOffset(renderParams);
+                layout.AddRange(continuous.Layout(renderParams).Select(li => new LayoutInfo(li.LabelObject, Rect.Offset(li.ObjectBounds, offset), Rect.Offset(li.ContainerBounds, offset))));
+                return new Size(2 * offset.X + continuous.LabelObjects.Sum(o => o.Bounds.Width), tape.Width);
+            }
+            DieCutPaperInfo paper = printer.Printer.DieCutPapers[_labelTemplate.Info.PaperName];
+            if (paper == null)
+            {
+                return Size.Empty;
+            }
+            layout.AddRange(((DieCutLabel)_labelTemplate).ObjectInfos.Select(o => new LayoutInfo(o.LabelObject, o.Bounds, o.Bounds)));
+            return _labelTemplate.PaperOrientation == PaperOrientation.Portrait ? new Size(paper.Size.Height, paper.Size.Width) : paper.Size;
         }
 
         /// <summary>The first printer that takes the template's paper, else the first printer.</summary>
@@ -138,7 +213,10 @@ namespace DYMO.DLS
 
 namespace DYMO.DLS.AddinUI
 {
-    /// <summary>Edits a data format as a row of field, text and line-break items.</summary>
+    /// <summary>
+    /// Edits a data format as a row of field, text and line-break items, after a row of tools that
+    /// add the field chosen among Fields, a text or a line break, or remove the last item.
+    /// </summary>
     public class DataFormatEditor : WrapPanel
     {
         private class TextItem : IDataMappingTextItem
@@ -156,8 +234,37 @@ namespace DYMO.DLS.AddinUI
         }
 
         private readonly List<IDataMappingItem> _items = new List<IDataMappingItem>();
+        private readonly ComboBox _fieldCmb = new ComboBox { MinWidth = 100 };
 
-        public IEnumerable<string> Fields { get; set; }
+        public DataFormatEditor()
+        {
+            StackPanel tools = new StackPanel { Orientation = Orientation.Horizontal };
+            tools.Children.Add(_fieldCmb);
+            AddTool(tools, "Add field", () =>
+            {
+                if (_fieldCmb.SelectedItem != null)
+                {
+                    AddField((string)_fieldCmb.SelectedItem);
+                }
+            });
+            AddTool(tools, "Add text", () => AddStaticText(string.Empty));
+            AddTool(tools, "Add line break", AddLineBreak);
+            AddTool(tools, "Remove last", () =>
+            {
+                if (_items.Count > 0)
+                {
+                    _items.RemoveAt(_items.Count - 1);
+                    Children.RemoveAt(Children.Count - 1);
+                }
+            });
+            Children.Add(tools);
+        }
+
+        public IEnumerable<string> Fields
+        {
+            get { return _fieldCmb.ItemsSource as IEnumerable<string>; }
+            set { _fieldCmb.ItemsSource = value; }
+        }
 
         public IEnumerable<IDataMappingItem> FormatItems { get { return _items; } }
 
@@ -166,7 +273,8 @@ namespace DYMO.DLS.AddinUI
         public void ClearDataFormatEdit()
         {
             _items.Clear();
-            Children.Clear();
+            // The first child is the row of tools.
+            Children.RemoveRange(1, Children.Count - 1);
         }
 
         public void AddField(string fieldName)
@@ -186,6 +294,13 @@ namespace DYMO.DLS.AddinUI
         {
             _items.Add(new NewLineItem());
             Children.Add(new TextBlock { Text = "\u21B5" });
+        }
+
+        private static void AddTool(Panel tools, string text, System.Action click)
+        {
+            Button button = new Button { Content = text, Margin = new Thickness(2, 0, 2, 0) };
+            button.Click += (sender, e) => click();
+            tools.Children.Add(button);
         }
     }
 }
