@@ -153,28 +153,21 @@ namespace DYMO.DLS
         private Size Layout(List<LayoutInfo> layout)
         {
             DlsPrinter printer = GetBestPrinterForPreview();
-            if (_labelTemplate == null || printer == null)
+            LabelRenderParams renderParams = _labelTemplate == null || printer == null ? null
+                : LabelTemplateUtils.GetLabelTemplateRenderParams(_labelTemplate, printer, null, FlowDirection);
+            if (renderParams == null)
             {
                 return Size.Empty;
             }
-            ContinuousLabel continuous = _labelTemplate as ContinuousLabel;
-            if (continuous != null)
+            ContinuousLabel.RenderParams tape = renderParams as ContinuousLabel.RenderParams;
+            if (tape != null)
             {
-                ContinuousPaperInfo tape = printer.Printer.ContinuousPapers[continuous.Info.PaperName];
-                if (tape == null)
-                {
-                    return Size.Empty;
-                }
-                ContinuousLabel.RenderParams renderParams = new ContinuousLabel.RenderParams(tape.Width);
-                Vector offset = continuous.GetDrawObjectsOffset(renderParams);
-                layout.AddRange(continuous.Layout(renderParams).Select(li => new LayoutInfo(li.LabelObject, Rect.Offset(li.ObjectBounds, offset), Rect.Offset(li.ContainerBounds, offset))));
-                return new Size(2 * offset.X + continuous.LabelObjects.Sum(o => o.Bounds.Width), tape.Width);
+                ContinuousLabel continuous = (ContinuousLabel)_labelTemplate;
+                Vector offset = continuous.GetDrawObjectsOffset(tape);
+                layout.AddRange(continuous.Layout(tape).Select(li => new LayoutInfo(li.LabelObject, Rect.Offset(li.ObjectBounds, offset), Rect.Offset(li.ContainerBounds, offset))));
+                return new Size(2 * offset.X + continuous.LabelObjects.Sum(o => o.Bounds.Width), tape.TapeWidth);
             }
             DieCutPaperInfo paper = printer.Printer.DieCutPapers[_labelTemplate.Info.PaperName];
-            if (paper == null)
-            {
-                return Size.Empty;
-            }
             layout.AddRange(((DieCutLabel)_labelTemplate).ObjectInfos.Select(o => new LayoutInfo(o.LabelObject, o.Bounds, o.Bounds)));
             return _labelTemplate.PaperOrientation == PaperOrientation.Portrait ? new Size(paper.Size.Height, paper.Size.Width) : paper.Size;
         }
