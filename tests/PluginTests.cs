@@ -132,6 +132,9 @@ public class PluginTests
         Assert.Empty(tools.SubItems);
         Assert.False(app.IsCommandRegistered(MenuUrn));
 
+        // The component is initialized again at logon, with the configuration saved meanwhile.
+        string jobs = Environment.GetEnvironmentVariable("DYMO_PRINT_FOLDER");
+        Host.Configure("ACT", "Twin Label Printer", LabelWriterTwinTurboTray.TwinTurboLeftTray, "Address", "Address", "Address");
         app.Logon();
         Assert.NotNull(app.Explorer.CommandBarCollection["Connected Menus"].ControlCollection[MenuUrn]);
         Assert.True(app.IsCommandRegistered(MenuUrn));
@@ -142,6 +145,13 @@ public class PluginTests
         VelreVioConfiguration config = new VelreVioConfiguration(Host.NewAddinName());
         ((Delegate)typeof(VelreVio.VelreVio).GetField("OnGetAvailableFields", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(addinUI)).DynamicInvoke(config);
         Assert.Equal(Fields.Select(f => f[1]), config.AvailabelFieldNames);
+        app.CurrentView = new ContactDetailView();
+        app.ApplicationState.CurrentContact = contacts[0];
+        using (new User(form => User.Click(form, "PrintAndCloseBtn")))
+        {
+            Assert.True(app.RunCommand(MenuUrn));
+        }
+        Assert.Contains("Printer: Twin Label Printer", Host.Jobs(jobs).Single());
         app.Logoff();
     }
 

@@ -36,7 +36,6 @@ public class LabelWriterAddin : IPlugin
     public LabelWriterAddin()
     {
         _labelWriterAddin = new LabelWriterAddinClass();
-        _labelWriterAddin.Initialize("ACT", "DYMO ACT! Add-In");
     }
 
     #endregion
@@ -45,7 +44,9 @@ public class LabelWriterAddin : IPlugin
 
     private void AfterLogon(object Sender, EventArgs e)
     {
-        // Runs at every logon, so the field list reflects the database that was just opened.
+        // Runs at every logon, so the component is initialized again after each logoff and the
+        // field list reflects the database that was just opened.
+        _labelWriterAddin.Initialize("ACT", "DYMO ACT! Add-In");
         ContactFieldDescriptor[] contactFieldDescriptorList = _actApp.ActFramework.Contacts.GetContactFieldDescriptors();
 
         // Set the available contact fields
@@ -60,8 +61,7 @@ public class LabelWriterAddin : IPlugin
     private void BeforeLogoff(object Sender, EventArgs e)
     {
         // The menu is removed and the label component uninitialized at every logoff, and
-        // AfterLogon adds them back. The component is initialized only once, in the constructor,
-        // so after a logoff it is used uninitialized unless Uninitialize leaves it reusable.
+        // AfterLogon adds them back.
         RemoveMenuItem(sDymoAddinMenuUrn);
         _labelWriterAddin.Uninitialize();
     }
@@ -87,9 +87,8 @@ public class LabelWriterAddin : IPlugin
                 foreach (ContactFieldDescriptor contactFieldDescriptor in contactFieldDescriptorList)
                 {
                     // Every field descriptor is sent for each contact. A value that is not a
-                    // string, such as a date or number, becomes null through "as string" rather
-                    // than being converted to text.
-                    _labelWriterAddin.AddContactFieldValue(iContactRecordIndex, contactFieldDescriptor.Name, contactFieldDescriptor.GetValue(contact) as string);
+                    // string, such as a date or number, is sent as its text.
+                    _labelWriterAddin.AddContactFieldValue(iContactRecordIndex, contactFieldDescriptor.Name, contactFieldDescriptor.GetValue(contact)?.ToString());
                 }
             }
         }
