@@ -15,6 +15,8 @@ public class DialogTests
         string jobs = Host.NewJobFolder();
         string addinName = Host.NewAddinName();
         Host.Configure(addinName, "Label Printer", LabelWriterTwinTurboTray.TwinTurboContinuous, "Address", "Address", "Address");
+        Directory.CreateDirectory(Path.GetDirectoryName(DYMO.DLS.PrinterSettings.SettingsFileName));
+        File.WriteAllText(DYMO.DLS.PrinterSettings.SettingsFileName, "<PrinterSettings><Printer Name=\"Twin Label Printer\" Roll=\"Right\" InsertedLabel=\"Address\" /></PrinterSettings>");
         VelreVio.VelreVio addin = Host.Start(addinName, "A1", "A2", "A3");
         using (User user = new User(
             form =>
@@ -32,7 +34,14 @@ public class DialogTests
                 textBox.Modified = true;
                 User.Click(form, "TestPrintBtn");
             },
-            form => User.Click(form, "PrintAndCloseBtn")).Watch(addin))
+            form =>
+            {
+                // The printer picked in the combo gets the roll that last held this label on it.
+                ComboBox printers = User.Find<ComboBox>(form, "printerNameCmb");
+                printers.SelectedItem = printers.Items.Cast<object>().Single(p => p.ToString() == "Twin Label Printer");
+                typeof(ComboBox).GetMethod("OnSelectionChangeCommitted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(printers, new object[] { EventArgs.Empty });
+                User.Click(form, "PrintAndCloseBtn");
+            }).Watch(addin))
         {
             Assert.True(addin.ShowModal(false, 0, 0, 0, 0));
         }
@@ -41,6 +50,8 @@ public class DialogTests
         Assert.Contains("label 1\r\n  Address:\r\n    A2 edited\r\n", printed[0].Replace(Environment.NewLine, "\r\n"));
         Assert.DoesNotContain("label 2", printed[0]);
         string job = printed[1];
+        Assert.Contains("Printer: Twin Label Printer", job);
+        Assert.Contains("Tray: Right", job);
         Assert.Contains("label 2\r\n  Address:\r\n    A2 edited\r\n", job.Replace(Environment.NewLine, "\r\n"));
         Assert.Contains("label 3\r\n  Address:\r\n    A3\r\n", job.Replace(Environment.NewLine, "\r\n"));
     }

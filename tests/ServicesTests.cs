@@ -36,17 +36,28 @@ public class ServicesTests
         foreach (string region in new[] { "France", "United_States" })
         {
             Environment.SetEnvironmentVariable("DYMO_MARKET_REGION", region);
-            VelreVio.VelreVio addin = Host.Start(addinName, "Claire Dubois\n75002 Paris");
+            VelreVio.VelreVio addin = Host.Start(addinName, "Claire Dubois\n75002 Paris", "Jean Martin\n69003 Lyon");
             bool visible = false;
+            string fixedText = null;
             using (User user = new User(form =>
             {
                 visible = User.Find<Button>(form, "FixAddrrBtn").Visible;
+                if (visible)
+                {
+                    // The edit in the editor is fixed along with the other records.
+                    TextBox textBox = User.Find<TextBox>(form, "textBox");
+                    textBox.Text = "Claire Dubois\r\n12, rue de la Paix\r\n75002 Paris";
+                    textBox.Modified = true;
+                    User.Click(form, "FixAddrrBtn");
+                    fixedText = textBox.Text;
+                }
                 User.Click(form, "CloseBtn");
             }).Watch(addin))
             {
                 Assert.False(addin.ShowModal(false, 0, 0, 0, 0));
             }
             Assert.Equal(region == "France", visible);
+            Assert.Equal(region == "France" ? "CLAIRE DUBOIS\r\n12 RUE DE LA PAIX\r\n75002 PARIS" : null, fixedText);
         }
     }
 

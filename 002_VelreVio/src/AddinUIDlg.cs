@@ -397,27 +397,28 @@ namespace VelreVio
                             Trace.TraceError("AddinUIDlg.UpdateMRUCmbData()");
                         }
                     }
-
-                    if (_currentMRUCmbItem != null)
-                    {
-                        // A current layout that dropped out of the recent list is appended, so the
-                        // selection survives the refresh.
-                        if (newSelIndex < 0)
-                        {
-                            newSelIndex = mruCmb.Items.Add(_currentMRUCmbItem);
-                        }
-                        mruCmb.SelectedIndex = newSelIndex;
-                    }
-                    else if (mruCmb.Items.Count > 0)
-                    {
-                        // With no current layout, the first entry becomes current.
-                        mruCmb.SelectedIndex = 0;
-                        _currentMRUCmbItem = (MRUCmbItem)mruCmb.SelectedItem;
-                    }
-
-                    // add "Other..." (last) item - this triggers selection of another label after first label is printed
-                    mruCmb.Items.Add(new MRUCmbItem());
                 }
+
+                if (_currentMRUCmbItem != null)
+                {
+                    // A current layout that dropped out of the recent list is appended, so the
+                    // selection survives the refresh.
+                    if (newSelIndex < 0)
+                    {
+                        newSelIndex = mruCmb.Items.Add(_currentMRUCmbItem);
+                    }
+                    mruCmb.SelectedIndex = newSelIndex;
+                }
+                else if (mruCmb.Items.Count > 0)
+                {
+                    // With no current layout, the first entry becomes current.
+                    mruCmb.SelectedIndex = 0;
+                    _currentMRUCmbItem = (MRUCmbItem)mruCmb.SelectedItem;
+                }
+
+                // add "Other..." (last) item, also when the recent list file is gone - this triggers
+                // selection of another label after first label is printed
+                mruCmb.Items.Add(new MRUCmbItem());
             }
             catch (Exception ex)
             {
@@ -581,10 +582,13 @@ namespace VelreVio
         //
         private void InvokeUpdatePrinterCtrls()
         {
-            // Reloads before queueing the UI update, so UpdatePrinterSelectionCtrls sees the new
-            // list.
-            LoadPrinterSettings();
-            printerNameCmb.BeginInvoke(new InvokeDelegate(UpdatePrinterSelectionCtrls));
+            // Reloads on the thread that owns the combo, before the UI update, so
+            // UpdatePrinterSelectionCtrls sees the new list and no handler sees it change.
+            printerNameCmb.BeginInvoke(new InvokeDelegate(delegate
+            {
+                LoadPrinterSettings();
+                UpdatePrinterSelectionCtrls();
+            }));
         }
 
         //
@@ -1817,6 +1821,8 @@ namespace VelreVio
         //
         private void FixAllAddresses(DYMO.AddressFixer.AddressFixer addrFixer)
         {
+            // The editor's unsaved edit goes into its record first, so it is fixed too.
+            SaveEditChanges();
             List<string> fixedResults = new List<string>(FixAddressList(this, addrFixer, _dataList.Records));
 
             // Only as many records are written back as results came back, so an empty result
@@ -2107,10 +2113,10 @@ namespace VelreVio
                 {
                     if (pci.Printer.IsLabelTypeSupported(_currentMRUCmbItem.Label.Info))
                     {
-                        // Looks for a roll entry that last had this layout inserted, so the roll
-                        // combo can preselect that roll.
+                        // Looks for a roll entry of the chosen printer that last had this layout
+                        // inserted, so the roll combo can preselect that roll.
                         Printer printer = _dlsPrinters.FirstOrDefault(p => p.InsertedLabelInfoId == _currentMRUCmbItem.Label.Info.Id &&
-                            string.Compare(p.Name, _addinPrinter.Name, true) == 0);
+                            string.Compare(p.Name, pci.Printer.Name, true) == 0);
                         if (printer != null)
                         {
                             switch (printer.Roll)
@@ -2260,7 +2266,11 @@ namespace VelreVio
                 // A built-in layout is read from resources and saved to a file through the config.
                 // The file name and display name then come from the config, so the combo item
                 // points at that saved copy.
-                Label newLabel = Label.Load(App.GetResourceStream(selectedLabelFileName).Stream);
+                Label newLabel;
+                using (Stream stream = App.GetResourceStream(selectedLabelFileName).Stream)
+                {
+                    newLabel = Label.Load(stream);
+                }
                 if (newLabel != null)
                 {
                     _config.SaveLabelAsFile(newLabel, selectedTemplateName);

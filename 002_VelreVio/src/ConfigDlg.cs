@@ -959,10 +959,11 @@ namespace VelreVio
             Rectangle r = new Rectangle(0, 0, this.Width, this.Height);
             Color color = Color.FromArgb(50, SystemColors.ControlDark);
 
-            LinearGradientBrush backgroundBrush = new LinearGradientBrush(r, SystemColors.ControlLightLight,
-                color, LinearGradientMode.Vertical);
-
-            e.Graphics.FillRectangle(backgroundBrush, r);
+            using (LinearGradientBrush backgroundBrush = new LinearGradientBrush(r, SystemColors.ControlLightLight,
+                color, LinearGradientMode.Vertical))
+            {
+                e.Graphics.FillRectangle(backgroundBrush, r);
+            }
         }
 
 		/// <summary>

@@ -275,8 +275,7 @@ namespace VelreVio
 
         /// <summary>
         /// Only a named format is removed from the combo box and the list. An unnamed one is simply
-        /// reset. The list entry is looked up by name, while the combo entry is taken from the
-        /// selected index.
+        /// reset. The list entry and the combo entry are both looked up by name.
         /// </summary>
         private void deleteBtn_Click(System.Object sender, System.EventArgs e)
         {
@@ -284,7 +283,7 @@ namespace VelreVio
             if (!string.IsNullOrEmpty(_currentFormat.FormatName))
             {
                 // remove item from combo box
-                newSelectedIndex = dataFormatCmb.SelectedIndex;
+                newSelectedIndex = dataFormatCmb.FindStringExact(_currentFormat.FormatName);
                 dataFormatCmb.Items.RemoveAt(newSelectedIndex);
                 // Deleting the last item moves the selection back one. For example, removing index
                 // 3 of 4 items selects index 2.
@@ -375,9 +374,10 @@ namespace VelreVio
             // Vertical gradient over the whole window; the transparent labels and group box show
             // it through.
             Rectangle rect = new Rectangle(0, 0, Width, Height);
-            System.Drawing.Drawing2D.LinearGradientBrush br;
-            br = new System.Drawing.Drawing2D.LinearGradientBrush(rect, SystemColors.ControlLightLight, Color.FromArgb(50, SystemColors.ControlDark), System.Drawing.Drawing2D.LinearGradientMode.Vertical);
-            e.Graphics.FillRectangle(br, rect);
+            using (System.Drawing.Drawing2D.LinearGradientBrush br = new System.Drawing.Drawing2D.LinearGradientBrush(rect, SystemColors.ControlLightLight, Color.FromArgb(50, SystemColors.ControlDark), System.Drawing.Drawing2D.LinearGradientMode.Vertical))
+            {
+                e.Graphics.FillRectangle(br, rect);
+            }
         }
 
         #endregion

@@ -122,7 +122,7 @@ namespace VelreVio
                         // Objects are matched by name, not by reference, because each call to
                         // GetAllLayoutInfo builds new LayoutInfo instances. If the current object
                         // is not among the cycled kinds, the result is null.
-                        int currentIdx = allLiList.FindIndex(li => { return li.LabelObject.Name == _currentLayout.LabelObject.Name; });
+                        int currentIdx = allLiList.FindIndex(li => { return li.LabelObject.Name == currentLayout.LabelObject.Name; });
                         if (currentIdx >= 0)
                         {
                             if (isPrevLayout)

@@ -267,7 +267,7 @@ namespace VelreVio
                         {
                             try
                             {
-                                using (FileStream fs = new FileStream(DYMO.DLS.App.LabelTemplatesXmlPath, FileMode.Open))
+                                using (FileStream fs = new FileStream(DYMO.DLS.App.LabelTemplatesXmlPath, FileMode.Open, FileAccess.Read))
                                 {
                                     _labelTemplates.Load(fs);
                                 }
@@ -335,8 +335,9 @@ namespace VelreVio
                     // A null category is the "all labels" entry and always sits at index 0.
                     categoryCmb.Items.Add(new CategoryCmbItem(null));
                     // Setting SelectedIndex in code does not raise SelectionChangeCommitted, so
-                    // this does not touch the preview's category filter.
+                    // the preview's category filter is reset here to match.
                     categoryCmb.SelectedIndex = 0;
+                    labelTemplatesPreview.FilterByCategory = null;
 
                     DYMO.DLS.LabelTypes labelTypes = new DYMO.DLS.LabelTypes(_printers);
                     // The "Custom" category is listed only when some label type of the current
@@ -511,8 +512,8 @@ namespace VelreVio
         }
 
         /// <summary>
-        /// Returns true only when the label loaded and a printer supports it. The file name,
-        /// template name and built-in flag change only in that case.
+        /// Returns true only when the label loaded and a printer supports it, or no printer list
+        /// was given. The file name, template name and built-in flag change only in that case.
         /// </summary>
         private bool SelectLabelFile(string fileName)
         {
@@ -527,8 +528,9 @@ namespace VelreVio
 					{
 						// A file is accepted only if some printer supports its label type. On a
 						// mismatch the label is cleared and the stored selection stays as it was.
-						bool bPaperCapsSupported = false;
-						foreach (DYMO.DLS.Runtime.Printer dlsPrinterForLabelCaps in _dlsPrinters)
+						// With a null printer list, as on the tabs, no file is rejected.
+						bool bPaperCapsSupported = _dlsPrinters == null;
+						foreach (DYMO.DLS.Runtime.Printer dlsPrinterForLabelCaps in _dlsPrinters ?? Enumerable.Empty<DYMO.DLS.Runtime.Printer>())
 						{
 							if (dlsPrinterForLabelCaps.IsLabelTypeSupported(_selectedLabel.Info))
 							{
@@ -611,13 +613,14 @@ namespace VelreVio
         {
             Rectangle rectGradient = new Rectangle(0, 0, this.Width, this.Height);
 
-            LinearGradientBrush brush = new LinearGradientBrush(
+            using (LinearGradientBrush brush = new LinearGradientBrush(
                 rectGradient,
                 System.Drawing.SystemColors.ControlLightLight,
                 Color.FromArgb(50, System.Drawing.SystemColors.ControlDark),
-                LinearGradientMode.Vertical);
-
-            e.Graphics.FillRectangle(brush, rectGradient);
+                LinearGradientMode.Vertical))
+            {
+                e.Graphics.FillRectangle(brush, rectGradient);
+            }
         }
 
         /// <summary>
@@ -661,9 +664,13 @@ namespace VelreVio
             }
             labelFileEdit.ForeColor = System.Drawing.SystemColors.WindowText;
 
-            // set focus on file text box and select all text
-            labelFileEdit.Focus();
-            labelFileEdit.SelectAll();
+            // set focus on file text box and select all text, only when the file is the source,
+            // since entering the box selects user-file mode
+            if (_useUserFile)
+            {
+                labelFileEdit.Focus();
+                labelFileEdit.SelectAll();
+            }
         }
         #endregion Private members
         #region Windows Form Designer generated code

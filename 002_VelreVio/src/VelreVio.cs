@@ -306,13 +306,15 @@ namespace VelreVio
             }
 
             Trace.AutoFlush = true;
-            // Each call adds another listener, so constructing several instances makes every trace
-            // line appear once per instance.
-            Trace.Listeners.Add(new TextWriterTraceListener(traceLogPath)
+            // The listener is added once, however many instances are constructed.
+            if (Trace.Listeners[System.IO.Path.GetFileName(traceLogPath)] == null)
             {
-                Name = System.IO.Path.GetFileName(traceLogPath),
-                TraceOutputOptions = TraceOptions.ThreadId | TraceOptions.DateTime
-            });
+                Trace.Listeners.Add(new TextWriterTraceListener(traceLogPath)
+                {
+                    Name = System.IO.Path.GetFileName(traceLogPath),
+                    TraceOutputOptions = TraceOptions.ThreadId | TraceOptions.DateTime
+                });
+            }
 
             Trace.TraceInformation("DYMO Addin Log Initialized - {0}", Assembly.GetExecutingAssembly().GetName().Version);
         }
@@ -661,10 +663,8 @@ namespace VelreVio
                 if (bCenterOnParent)
                 {
                     _configDlg.StartPosition = FormStartPosition.Manual;
-                    // The position is centred using the add-in dialog's size rather than the
-                    // configuration dialog's own size.
-                    _configDlg.Left = parentWndPosX + (parentWndWidth - _addinDlg.Width) / 2;
-                    _configDlg.Top = parentWndPosY + (parentWndHeight - _addinDlg.Height) / 2;
+                    _configDlg.Left = parentWndPosX + (parentWndWidth - _configDlg.Width) / 2;
+                    _configDlg.Top = parentWndPosY + (parentWndHeight - _configDlg.Height) / 2;
                 }
                 else
                 {
