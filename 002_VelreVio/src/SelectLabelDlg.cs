@@ -275,12 +275,18 @@ namespace VelreVio
                             catch
                             {
                                 // If the user's XML file is invalid, just load the built-in one.
-                                _labelTemplates.Load(DYMO.DLS.App.GetResourceStream("LabelTemplates/LabelTemplates.xml").Stream);
+                                using (Stream stream = DYMO.DLS.App.GetResourceStream("LabelTemplates/LabelTemplates.xml").Stream)
+                                {
+                                    _labelTemplates.Load(stream);
+                                }
                             }
                         }
                         else
                         {
-                            _labelTemplates.Load(DYMO.DLS.App.GetResourceStream("LabelTemplates/LabelTemplates.xml").Stream);
+                            using (Stream stream = DYMO.DLS.App.GetResourceStream("LabelTemplates/LabelTemplates.xml").Stream)
+                            {
+                                _labelTemplates.Load(stream);
+                            }
                         }
 
                         // Remove templates with old Paper Capabilities, See bug #55312 Selecting Generic PC printer does not work
