@@ -150,7 +150,7 @@ public class LabelWriterAddin : IPlugin
                             for (int iContactIndex = 0; iContactIndex < contactList.Count; iContactIndex++)
                             {
                                 _actApp.ActFramework.Histories.CreateHistory(contactList[iContactIndex],
-                                                                            ((Act.Framework.Histories.HistoryClearType)Act.Framework.Histories.HistoryClearType.SetResults).GetType().GUID,
+                                                                            Act.Framework.Histories.HistoryClearType.SetResults.GetType().GUID,
                                                                             new Act.Framework.Histories.HistoryType(Act.Framework.Histories.SystemHistoryType.PlugIn),
                                                                             false,
                                                                             Todaysdate,
@@ -164,7 +164,7 @@ public class LabelWriterAddin : IPlugin
                 else
                 {
                     _actApp.ActFramework.Histories.CreateHistory(_actApp.ApplicationState.CurrentContact,
-                                                                ((Act.Framework.Histories.HistoryClearType)Act.Framework.Histories.HistoryClearType.SetResults).GetType().GUID,
+                                                                Act.Framework.Histories.HistoryClearType.SetResults.GetType().GUID,
                                                                 new Act.Framework.Histories.HistoryType(Act.Framework.Histories.SystemHistoryType.PlugIn),
                                                                 false,
                                                                 Todaysdate,

@@ -1147,7 +1147,7 @@ namespace VelreVio
                         for (int j = 0; j < objectList.Count; j++)
                         {
                             IDLSLabelObject labelObject = objectList.LabelObject(j);
-                            if (labelObject.Name == config.ObjectNameList.ObjectName(i))
+                            if (labelObject.Name == name)
                             {
                                 sourceList.Add(new DataSourceRec(labelObject));
                                 break;

@@ -24,7 +24,7 @@ namespace VelreVio
 			}
 			else
 			{
-				return (string)null;
+				return null;
 			}
 		}
 		public void AddObjectName(string name)
@@ -101,7 +101,7 @@ namespace VelreVio
 			}
 			else
 			{
-				return (IFormatElement)null;
+				return null;
 			}
 		}
 		public void SetFormatElement(int index, IFormatElement element)
@@ -175,7 +175,7 @@ namespace VelreVio
 			}
 			else
 			{
-				return (IDataFormat)null;
+				return null;
 			}
 		}
 		public void SetDataFormat(int index, IDataFormat format)
@@ -337,7 +337,7 @@ namespace VelreVio
 										if (item.Name == @"format_item")
 										{
 											string itemData = item.InnerText;
-											FormatElement newElement = (FormatElement)null;
+											FormatElement newElement = null;
 											string itemType = item.GetAttribute("element_type");
 											if (itemType == "field_name")
 											{
@@ -639,7 +639,7 @@ namespace VelreVio
 		}
 		private XmlElement XmlGetChild(XmlNode parent, string elemName)
 		{
-			XmlElement result = (XmlElement)null;
+			XmlElement result = null;
 			XmlNodeList nodes = parent.ChildNodes;
 			// The foreach casts every child to XmlElement, so a text or comment child node here
 			// throws InvalidCastException.
